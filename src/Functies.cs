@@ -2,15 +2,9 @@ using Android;
 using Android.Content;
 using Android.Media;
 using Android.OS;
-using Android.Preferences;
-using Android.Provider;
 using Android.Runtime;
-using Android.Systems;
 using Android.Views;
 using Android.Widget;
-using Java.Net;
-using Java.Text;
-using Java.Time;
 using RestSharp;
 using SQLite;
 using System;
@@ -23,7 +17,6 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using ZXing.Mobile;
 using Yort.Otp;
-using WellaTor.Classes;
 
 namespace WellaTor
 {

@@ -11,15 +11,12 @@ using Android.Content.PM;
 using Android.Media;
 using Android.OS;
 using Android.Runtime;
-using Android.Util;
 using Android.Views;
 using Android.Views.Animations;
 using Android.Widget;
-using Android.Provider;
 using AndroidX.AppCompat.App;
 using AndroidX.Core.App;
 using Google.Android.Material.BottomNavigation;
-using AndroidX.Fragment.App;
 using ZXing;
 using Environment = System.Environment;
 using Uri = Android.Net.Uri;
@@ -27,7 +24,6 @@ using Net = Android.Net;
 using AlertDialog = Android.App.AlertDialog;
 using AndroidX.Core.Content;
 using System.Text.RegularExpressions;
-using AndroidX.CoordinatorLayout.Widget;
 using Xamarin.Essentials;
 
 namespace WellaTor

@@ -3,6 +3,7 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using Android.OS;
+using Android.Runtime;
 using WellaTor.Resources.layout;
 using System;
 using System.Collections.Generic;

@@ -119,7 +119,7 @@ namespace WellaTor
             OnderdelenList.ItemsCanFocus= false;
             OnderdelenList.Focusable = false;
             Regels = new List<ScanRegel>();
-            ListAdapter = new InventarisatieAdapter(this, Resource.Layout.item_inventarisatieregel, Regels, canUpdate: false);
+            ListAdapter = new InventarisatieAdapter(this, Resource.Layout.item_inventarisatieregel, Regels, isLocatieActivity: false);
             OnderdelenList.Adapter = ListAdapter;
             OnderdelenList.ItemClick += OnderdelenList_ItemClick;
             #endregion
@@ -265,7 +265,7 @@ namespace WellaTor
             // through CheckBarcode again to reopen that location. For tab 13 the location is in
             // Code2, but this passes CodeScannerActivityList.
             if (regel.Soort == (int)Functies.ScanSoorten.OnderdelenPlaatsen || regel.Soort == (int)Functies.ScanSoorten.VoertuigenPlaatsen
-                || regel.Soort == (int)Functies.ScanSoorten.OnderdelenVerwijderen || regel.Soort == (int)Functies.ScanSoorten.VoertuigenVerplaatsen
+                || regel.Soort == (int)Functies.ScanSoorten.OnderdelenVerwijderen || regel.Soort == (int)Functies.ScanSoorten.VoertuigenPlaatsen
                 || regel.Soort == (int)Functies.ScanSoorten.ArtikelenPlaatsen || regel.Soort == (int)Functies.ScanSoorten.ArtikelenVerhuizen
                 || regel.Soort == (int)Functies.ScanSoorten.LocatiesVerhuizen || regel.Soort == (int)Functies.ScanSoorten.OrafVerwerken
                 || (regel.Soort == (int)Functies.ScanSoorten.VoertuigenInventariseren && CurrentBarcodeSoorten == Functies.BarcodeSoorten.Locaties))
@@ -547,7 +547,7 @@ namespace WellaTor
                 // one summary row per location with the summed Amount, and tapping a row scans
                 // that location again.
                 if (soort == (int)Functies.ScanSoorten.OnderdelenPlaatsen || soort == (int)Functies.ScanSoorten.VoertuigenPlaatsen
-                || soort == (int)Functies.ScanSoorten.OnderdelenVerwijderen || soort == (int)Functies.ScanSoorten.VoertuigenVerplaatsen
+                || soort == (int)Functies.ScanSoorten.OnderdelenVerwijderen || soort == (int)Functies.ScanSoorten.VoertuigenPlaatsen
                 || soort == (int)Functies.ScanSoorten.ArtikelenPlaatsen || soort == (int)Functies.ScanSoorten.ArtikelenVerhuizen
                 || soort == (int)Functies.ScanSoorten.LocatiesVerhuizen || soort == (int)Functies.ScanSoorten.OrafVerwerken
                 || (soort == (int)Functies.ScanSoorten.VoertuigenInventariseren && CurrentBarcodeSoorten == Functies.BarcodeSoorten.Locaties))
