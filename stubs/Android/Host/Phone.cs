@@ -401,7 +401,7 @@ namespace Host
         string Line(View view)
         {
             var id = view.Id != 0 ? Table.Name(view.Id) : null;
-            var shown = OneLine(view.Shown);
+            var shown = string.IsNullOrEmpty(view.Shown) ? null : OneLine(view.Shown);
             return id == null ? shown : shown == null ? id : $"{id}: {shown}";
         }
 
