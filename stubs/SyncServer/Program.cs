@@ -9,6 +9,7 @@ using System.Linq;
 using System.Net;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Threading.Tasks;
 using OtpNet;
 
 namespace SyncServer
@@ -34,17 +35,20 @@ namespace SyncServer
       listener.Start();
       Console.WriteLine($"listening on {prefix} (folder {folder}, tablets {string.Join(", ", tablets)})");
 
-      // Ctrl+C and SIGTERM stop the listener, which ends the loop below.
-      Action<PosixSignalContext> stop = ctx => { ctx.Cancel = true; listener.Stop(); };
+      // Ctrl+C and SIGTERM end the loop below (waiting on the signal too, as Stop alone does not always
+      // wake a pending GetContext).
+      var stopped = new TaskCompletionSource();
+      Action<PosixSignalContext> stop = ctx => { ctx.Cancel = true; stopped.TrySetResult(); };
       using var sigInt = PosixSignalRegistration.Create(PosixSignal.SIGINT, stop);
       using var sigTerm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, stop);
 
-      while (listener.IsListening)
+      while (true)
       {
+        Task<HttpListenerContext> next = listener.GetContextAsync();
+        if (Task.WaitAny(next, stopped.Task) == 1) break;
         HttpListenerContext context;
-        try { context = listener.GetContext(); }
-        catch (Exception) when (!listener.IsListening) { break; }
-        catch (HttpListenerException) { continue; }
+        try { context = next.Result; }
+        catch (AggregateException) { if (!listener.IsListening) break; continue; }
         Handle(context, folder, key, tablets);
       }
       listener.Close();

@@ -102,7 +102,8 @@ namespace Host
         public Phone(string folder, Assembly app)
         {
             Folder = Path.GetFullPath(folder);
-            Directory.CreateDirectory(Path.Combine(Folder, "data", "files"));
+            // .NET reads SpecialFolder.Personal as $HOME/Documents, and only while that folder exists.
+            Directory.CreateDirectory(Path.Combine(Folder, "data", "files", "Documents"));
             System.Environment.SetEnvironmentVariable("HOME", Path.Combine(Folder, "data", "files"));
             Current = this;
             Table = new ResourceTable(app);
