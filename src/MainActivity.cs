@@ -111,6 +111,20 @@ namespace WellaTor
             {
                 ShowInfo();
             };
+            // The info buttons are wired once here, since ShowInfo runs on every visit.
+            InfoPairTestButton.Click += (c, e) =>
+            {
+                StartPairTest();
+            };
+
+            InfoDoneButton.Click += (c, e) =>
+            {
+                InfoLayout.Visibility = ViewStates.Gone;
+                HomeLayout.Visibility = ViewStates.Visible;
+                SettingsButton.Visibility = ViewStates.Visible;
+                FindViewById<TextView>(Resource.Id.headerCalravel).Visibility = ViewStates.Visible;
+                FindViewById<TextView>(Resource.Id.pairInfo).Visibility = ViewStates.Visible;
+            };
             BottomNavBar.NavigationItemSelected += (s, arg) =>
             {
                 // Order 1 is handled as this screen and does nothing. Other items first fade a
@@ -494,21 +508,6 @@ namespace WellaTor
             Toestel.Text = string.Format("Toestel:\nModel: {0}\nAndroid: {1}\nApp: {2}", string.IsNullOrEmpty(DeviceModel) ? "Onbekend" : DeviceModel, string.IsNullOrEmpty(AndroidVersion) ? "Onbekend" : AndroidVersion, string.IsNullOrEmpty(AppVersion) ? "Onbekend" : AppVersion);
             Netwerk.Text = string.Format("Netwerk:\nNaam: {0}\nIP: {1}", string.IsNullOrEmpty(NetworkWAN) ? "Onbekend" : NetworkWAN, string.IsNullOrEmpty(NetworkIP) ? "Onbekend" : NetworkIP);
             Verbinding.Text = string.Format("Koppeling:\nNaam: {0}\nServer: {1}\nVestiging: {2}", PairName == "Skipped" ? "Niet gekoppeld" : PairName, PairServer == "Skipped" ? "Niet gekoppeld" : PairServer, PairVestiging == "Skipped" ? "Niet gekoppeld" : PairVestiging);
-
-            // Buttons
-            InfoPairTestButton.Click += (c, e) =>
-            {
-                StartPairTest();
-            };
-
-            InfoDoneButton.Click += (c, e) =>
-            {
-                InfoLayout.Visibility = ViewStates.Gone;
-                HomeLayout.Visibility = ViewStates.Visible;
-                SettingsButton.Visibility = ViewStates.Visible;
-                FindViewById<TextView>(Resource.Id.headerCalravel).Visibility = ViewStates.Visible;
-                FindViewById<TextView>(Resource.Id.pairInfo).Visibility = ViewStates.Visible;
-            };
         }
 
         private async void StartPairTest()
