@@ -102,7 +102,8 @@ namespace Host
         public Phone(string folder, Assembly app)
         {
             Folder = Path.GetFullPath(folder);
-            Directory.CreateDirectory(Path.Combine(Folder, "data", "files"));
+            // SpecialFolder.Personal is $HOME/Documents on .NET, and empty (the working directory) when that is missing.
+            Directory.CreateDirectory(Path.Combine(Folder, "data", "files", "Documents"));
             System.Environment.SetEnvironmentVariable("HOME", Path.Combine(Folder, "data", "files"));
             Current = this;
             Table = new ResourceTable(app);
