@@ -265,9 +265,9 @@ namespace WellaTor
             // through CheckBarcode again to reopen that location. For tab 13 the location is in
             // Code2, but this passes CodeScannerActivityList.
             if (regel.Soort == (int)Functies.ScanSoorten.OnderdelenPlaatsen || regel.Soort == (int)Functies.ScanSoorten.VoertuigenPlaatsen
-                || regel.Soort == (int)Functies.ScanSoorten.OnderdelenVerwijderen || regel.Soort == (int)Functies.ScanSoorten.VoertuigenPlaatsen
+                || regel.Soort == (int)Functies.ScanSoorten.OnderdelenInventariseren || regel.Soort == (int)Functies.ScanSoorten.VoertuigenPlaatsen
                 || regel.Soort == (int)Functies.ScanSoorten.ArtikelenPlaatsen || regel.Soort == (int)Functies.ScanSoorten.ArtikelenVerhuizen
-                || regel.Soort == (int)Functies.ScanSoorten.LocatiesVerhuizen || regel.Soort == (int)Functies.ScanSoorten.OrafVerwerken
+                || regel.Soort == (int)Functies.ScanSoorten.LocatiesVerhuizen || regel.Soort == (int)Functies.ScanSoorten.ArtikelenInventariseren
                 || (regel.Soort == (int)Functies.ScanSoorten.VoertuigenInventariseren && CurrentBarcodeSoorten == Functies.BarcodeSoorten.Locaties))
             {
                 CheckBarcode(Regels[e.Position].CodeScannerActivityList, false);
@@ -547,9 +547,9 @@ namespace WellaTor
                 // one summary row per location with the summed Amount, and tapping a row scans
                 // that location again.
                 if (soort == (int)Functies.ScanSoorten.OnderdelenPlaatsen || soort == (int)Functies.ScanSoorten.VoertuigenPlaatsen
-                || soort == (int)Functies.ScanSoorten.OnderdelenVerwijderen || soort == (int)Functies.ScanSoorten.VoertuigenPlaatsen
+                || soort == (int)Functies.ScanSoorten.OnderdelenInventariseren || soort == (int)Functies.ScanSoorten.VoertuigenPlaatsen
                 || soort == (int)Functies.ScanSoorten.ArtikelenPlaatsen || soort == (int)Functies.ScanSoorten.ArtikelenVerhuizen
-                || soort == (int)Functies.ScanSoorten.LocatiesVerhuizen || soort == (int)Functies.ScanSoorten.OrafVerwerken
+                || soort == (int)Functies.ScanSoorten.LocatiesVerhuizen || soort == (int)Functies.ScanSoorten.ArtikelenInventariseren
                 || (soort == (int)Functies.ScanSoorten.VoertuigenInventariseren && CurrentBarcodeSoorten == Functies.BarcodeSoorten.Locaties))
                 {
                     if (CurrentScanSoorten == Functies.ScanSoorten.VoertuigenInventariseren)
