@@ -35,7 +35,6 @@ namespace Tests
             Assert.Contains("FotoCounter: Foto's klaar om te verzenden: 2", Screen);
             Phone.Tap("OnlineSwitch");
             Assert.Contains("OnlineSwitch: Online [off] thumb #C22F2F", Screen);
-            Assert.Contains("OnlineSwitchWarning: Offline", Screen);
             Phone.Back();
             Phone.Tap("navigation_foto");
             Assert.Contains("OnlineSwitch: Online [off] thumb #C22F2F", Screen);

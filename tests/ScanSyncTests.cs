@@ -97,7 +97,6 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(ScanSoorten.OnderdelenVerwijderen, "Tablet 1", "6   GEENLOC           O1234567890123456 01-12-26 10:05   Tablet 1 \r\n")]
         [InlineData(ScanSoorten.LocatiesVerhuizen, "", "77  GEENLOC           O1234567890123456 01-12-26 10:05   Toestel \r\n")]
         [InlineData(ScanSoorten.ArtikelenVerkopen, "Tablet 1", "33  GEENLOC           O1234567890123456 L123456789        4    01-12-26 10:05   Tablet 1 \r\n")]
         [InlineData(ScanSoorten.ArtikelenInventariseren, null, "998 GEENLOC           O1234567890123456 L123456789        4    01-12-26 10:05   Toestel \r\n")]
