@@ -116,7 +116,6 @@ namespace AndroidX.RecyclerView.Widget
 
         internal void TapRow(int position)
         {
-            if (position < 0 || position >= Children.Count) throw new PhoneException($"no row {position}");
             Children[position].Tap();
         }
 

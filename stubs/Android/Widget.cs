@@ -175,7 +175,6 @@ namespace Android.Widget
 
         internal void ClickRow(int position)
         {
-            if (position < 0 || position >= Children.Count) throw new PhoneException($"no row {position}");
             ItemClick?.Invoke(this, new ItemClickEventArgs(this, Children[position], position, position));
         }
 

@@ -268,6 +268,7 @@ namespace Host
         public void Row(string id, int row)
         {
             var list = Find(id);
+            if (row < 0 || !(list is ViewGroup g) || row >= g.Children.Count) throw new PhoneException($"no row {row} in {id}");
             if (list is ListView lv) Do(() => lv.ClickRow(row));
             else if (list is AndroidX.RecyclerView.Widget.RecyclerView rv) Do(() => rv.TapRow(row));
             else throw new PhoneException($"{id} is not a list");
