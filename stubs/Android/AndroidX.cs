@@ -174,7 +174,6 @@ namespace Google.Android.Material.BottomNavigation
         {
             public NavigationItemSelectedEventArgs(IMenuItem item) { Item = item; }
             public IMenuItem Item { get; }
-            public bool Handled { get; set; } = true;
         }
     }
 }
@@ -192,7 +191,6 @@ namespace Google.Android.Material.Navigation
         {
             public NavigationItemSelectedEventArgs(IMenuItem menuItem) { MenuItem = menuItem; }
             public IMenuItem MenuItem { get; }
-            public bool Handled { get; set; } = true;
         }
     }
 }

@@ -59,13 +59,11 @@ namespace Android.App
         public Intent Intent { get; set; }
         public Window Window { get; } = new Window();
         public Application Application => Phone.Current.App;
-        public bool IsFinishing => Finishing;
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
         protected virtual void OnResume() { }
         protected virtual void OnPause() { }
-        protected virtual void OnDestroy() { }
 
         public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e)
         {
@@ -93,7 +91,6 @@ namespace Android.App
         internal void Create() { OnCreate(null); OnStart(); }
         internal void Resume() { if (Resumed || Finishing) return; Resumed = true; OnResume(); }
         internal void Pause() { if (!Resumed) return; Resumed = false; OnPause(); }
-        internal void Destroy() => OnDestroy();
     }
 
     public class Dialog
@@ -111,7 +108,6 @@ namespace Android.App
         public void SetContentView(int layoutResID) => Content = LayoutInflater.From(Context).Inflate(layoutResID, null);
         public T FindViewById<T>(int id) where T : View => (T)Content?.FindViewById(id);
         public void SetTitle(string title) => Title = title;
-        public void SetCancelable(bool flag) => Cancelable = flag;
 
         public void Show()
         {
@@ -219,9 +215,9 @@ namespace Android.Content
     {
         public const string ActionMediaScannerScanFile = "android.intent.action.MEDIA_SCANNER_SCAN_FILE";
         internal readonly Dictionary<string, object> Extras = new Dictionary<string, object>();
-        public Type Component { get; }
-        public string Action { get; }
-        public Net.Uri Data { get; private set; }
+        internal Type Component { get; }
+        internal string Action { get; }
+        internal Net.Uri Data { get; private set; }
 
         public Intent(Context context, Type type) { Component = type; }
         public Intent(string action) { Action = action; }
@@ -332,7 +328,7 @@ namespace Android.OS
 {
     public class Bundle { }
 
-    public enum BuildVersionCodes { Kitkat = 19, Oreo = 26, Q = 29, R = 30 }
+    public enum BuildVersionCodes { Kitkat = 19, Oreo = 26, R = 30 }
 
     public static class Build
     {

@@ -85,14 +85,9 @@ namespace Xamarin.Essentials
         }
     }
 
-    public class MediaPickerOptions
-    {
-        public string Title { get; set; }
-    }
-
     /// <summary>The camera: waits for the photo the user gives, null when cancelled.</summary>
     public static class MediaPicker
     {
-        public static Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) => Phone.Current.OpenCamera();
+        public static Task<FileResult> CapturePhotoAsync() => Phone.Current.OpenCamera();
     }
 }

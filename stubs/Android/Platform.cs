@@ -22,14 +22,13 @@ namespace Java.IO
         public File(string pathname) { Path = pathname; }
         public string Path { get; }
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-        public string Name => System.IO.Path.GetFileName(Path);
         public override string ToString() => Path;
     }
 }
 
 namespace Android.Net
 {
-    public enum TransportType { Cellular = 0, Wifi = 1 }
+    public enum TransportType { Wifi = 1 }
 
     public class Uri
     {

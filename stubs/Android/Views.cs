@@ -15,28 +15,25 @@ namespace Android.Views
     [Flags] public enum WindowManagerFlags { DrawsSystemBarBackgrounds = unchecked((int)0x80000000) }
     [Flags] public enum SoftInput { StateHidden = 2, StateAlwaysHidden = 3, AdjustResize = 16, AdjustNothing = 48 }
     public enum MetaKeyStates { None = 0 }
-    public enum KeyEventActions { Down = 0, Up = 1 }
 
     public enum Keycode
     {
         Unknown = 0, Back = 4,
         Num0 = 7, Num1, Num2, Num3, Num4, Num5, Num6, Num7, Num8, Num9,
         A = 29, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Comma = 55, Period = 56, Space = 62, Enter = 66, Minus = 69,
+        Comma = 55, Period = 56, Space = 62, Minus = 69,
     }
 
     public class KeyEvent
     {
         readonly char character;
 
-        public KeyEvent(KeyEventActions action, Keycode code, char character = '\0')
+        public KeyEvent(Keycode code, char character = '\0')
         {
-            Action = action;
             KeyCode = code;
             this.character = character;
         }
 
-        public KeyEventActions Action { get; }
         public Keycode KeyCode { get; }
         public int UnicodeChar => character;
         public int GetUnicodeChar(MetaKeyStates metaState) => character;
@@ -105,7 +102,7 @@ namespace Android.Views
 
         public ViewGroup(Context context) : base(context) { }
 
-        public void AddView(View child)
+        internal void AddView(View child)
         {
             child.Parent = this;
             Children.Add(child);
@@ -247,11 +244,7 @@ namespace Android.Views.Animations
 
 namespace Android.Text
 {
-    public class TextChangedEventArgs : EventArgs
-    {
-        public TextChangedEventArgs(string text) { Text = text; }
-        public IEnumerable<char> Text { get; }
-    }
+    public class TextChangedEventArgs : EventArgs { }
 
     namespace Format
     {

@@ -67,7 +67,7 @@ namespace Android.Widget
             set
             {
                 text = value ?? "";
-                TextChanged?.Invoke(this, new Text.TextChangedEventArgs(text));
+                TextChanged?.Invoke(this, new Text.TextChangedEventArgs());
             }
         }
 
@@ -88,7 +88,7 @@ namespace Android.Widget
             {
                 if (isChecked == value) return;
                 isChecked = value;
-                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+                CheckedChange?.Invoke(this, new CheckedChangeEventArgs());
             }
         }
 
@@ -101,11 +101,7 @@ namespace Android.Widget
 
         internal override string Shown => $"{Text} [{(Checked ? "on" : "off")}]" + (ThumbDrawable.ColorFilter == null ? "" : $" thumb #{ThumbDrawable.ColorFilter.Color & 0xFFFFFF:X6}");
 
-        public class CheckedChangeEventArgs : EventArgs
-        {
-            public CheckedChangeEventArgs(bool isChecked) { IsChecked = isChecked; }
-            public bool IsChecked { get; }
-        }
+        public class CheckedChangeEventArgs : EventArgs { }
     }
 
     public class Switch : CompoundButton
@@ -138,16 +134,14 @@ namespace Android.Widget
         /// <summary>The user picks a value.</summary>
         internal void Pick(int value)
         {
-            var old = Value;
             Value = Math.Clamp(value, MinValue, MaxValue);
-            ValueChanged?.Invoke(this, new ValueChangeEventArgs(this, old, Value));
+            ValueChanged?.Invoke(this, new ValueChangeEventArgs(this, Value));
         }
 
         public class ValueChangeEventArgs : EventArgs
         {
-            public ValueChangeEventArgs(NumberPicker picker, int oldVal, int newVal) { Picker = picker; OldVal = oldVal; NewVal = newVal; }
+            public ValueChangeEventArgs(NumberPicker picker, int newVal) { Picker = picker; NewVal = newVal; }
             public NumberPicker Picker { get; }
-            public int OldVal { get; }
             public int NewVal { get; }
         }
     }
@@ -175,16 +169,13 @@ namespace Android.Widget
 
         internal void ClickRow(int position)
         {
-            ItemClick?.Invoke(this, new ItemClickEventArgs(this, Children[position], position, position));
+            ItemClick?.Invoke(this, new ItemClickEventArgs(position));
         }
 
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
-            public AdapterView Parent { get; }
-            public View View { get; }
+            public ItemClickEventArgs(int position) { Position = position; }
             public int Position { get; }
-            public long Id { get; }
         }
     }
 

@@ -7,7 +7,7 @@ namespace Host
 {
     public sealed class Looper : SynchronizationContext
     {
-        static readonly TimeSpan Settle = TimeSpan.FromMilliseconds(300);
+        static readonly TimeSpan Settle = TimeSpan.FromMilliseconds(500);
         readonly object gate = new object();
         readonly Queue<(SendOrPostCallback, object)> queue = new Queue<(SendOrPostCallback, object)>();
         int operations;
@@ -24,17 +24,6 @@ namespace Host
                 queue.Enqueue((d, state));
                 lastWork = DateTime.UtcNow;
                 Monitor.PulseAll(gate);
-            }
-        }
-
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            if (Current == this) d(state);
-            else
-            {
-                using var done = new ManualResetEventSlim();
-                Post(s => { try { d(s); } finally { done.Set(); } }, state);
-                done.Wait();
             }
         }
 

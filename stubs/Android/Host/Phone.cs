@@ -201,7 +201,6 @@ namespace Host
         void Remove(Activity activity)
         {
             Activities.Remove(activity);
-            activity.Destroy();
             Dialogs.RemoveAll(d => d.Context == activity);
             if (permissionRequest?.Activity == activity) permissionRequest = null;
         }
@@ -293,8 +292,8 @@ namespace Host
                     var code = char.IsLetter(c) && c < 128 ? Keycode.A + (char.ToUpperInvariant(c) - 'A')
                         : char.IsDigit(c) ? Keycode.Num0 + (c - '0')
                         : c == '.' ? Keycode.Period : c == ',' ? Keycode.Comma : c == ' ' ? Keycode.Space : c == '-' ? Keycode.Minus : Keycode.Unknown;
-                    activity.OnKeyDown(code, new KeyEvent(KeyEventActions.Down, code, c));
-                    activity.OnKeyUp(code, new KeyEvent(KeyEventActions.Up, code, c));
+                    activity.OnKeyDown(code, new KeyEvent(code, c));
+                    activity.OnKeyUp(code, new KeyEvent(code, c));
                 }
             });
         }
@@ -359,8 +358,8 @@ namespace Host
                 }
                 var activity = Top;
                 if (activity == null) return;
-                activity.OnKeyDown(Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back));
-                activity.OnKeyUp(Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back));
+                activity.OnKeyDown(Keycode.Back, new KeyEvent(Keycode.Back));
+                activity.OnKeyUp(Keycode.Back, new KeyEvent(Keycode.Back));
             });
         }
 
