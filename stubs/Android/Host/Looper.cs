@@ -44,6 +44,7 @@ namespace Host
             var old = Current;
             SetSynchronizationContext(this);
             var end = DateTime.UtcNow + limit;
+            lock (gate) lastWork = DateTime.UtcNow;
             try
             {
                 while (true)

@@ -106,6 +106,8 @@ namespace Host
             Directory.CreateDirectory(Path.Combine(Folder, "data", "files", "Documents"));
             System.Environment.SetEnvironmentVariable("HOME", Path.Combine(Folder, "data", "files"));
             Current = this;
+            // Timers post the app's continuations from pool threads; enough of them keeps a 150 ms delay short.
+            System.Threading.ThreadPool.SetMinThreads(16, 16);
             Table = new ResourceTable(app);
             var manifest = Table.Load("AndroidManifest.xml").Root;
             XNamespace android = "http://schemas.android.com/apk/res/android";
