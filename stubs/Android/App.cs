@@ -43,7 +43,6 @@ namespace Android.App
     public class ActivityAttribute : Attribute
     {
         public string Theme { get; set; }
-        public string Label { get; set; }
         public bool MainLauncher { get; set; }
     }
 

@@ -49,7 +49,6 @@ namespace Android.Views
 
     public interface IMenuItem
     {
-        int ItemId { get; }
         int Order { get; }
     }
 
@@ -66,12 +65,12 @@ namespace Android.Views
         public object Tag { get; set; }
         public int Width { get; set; }
         public int Height { get; set; }
-        public Animation Animation { get; private set; }
+        internal Animation Animation { get; private set; }
         public ViewGroup Parent { get; internal set; }
         public event EventHandler Click;
         internal bool HasClick => Click != null;
 
-        public bool PerformClick()
+        internal bool PerformClick()
         {
             Click?.Invoke(this, EventArgs.Empty);
             return Click != null;
@@ -151,7 +150,6 @@ namespace Android.Views
             ["LinearLayout"] = c => new LinearLayout(c),
             ["RelativeLayout"] = c => new RelativeLayout(c),
             ["FrameLayout"] = c => new FrameLayout(c),
-            ["ScrollView"] = c => new ScrollView(c),
             ["ListView"] = c => new ListView(c),
             ["NumberPicker"] = c => new NumberPicker(c),
             ["DrawerLayout"] = c => new AndroidX.DrawerLayout.Widget.DrawerLayout(c),
@@ -217,7 +215,6 @@ namespace Android.Views
     internal class MenuItemView : TextView, IMenuItem
     {
         public MenuItemView(Context context) : base(context) { }
-        public int ItemId => Id;
         public int Order { get; set; }
 
         internal override void Tap()

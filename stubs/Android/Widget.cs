@@ -22,7 +22,6 @@ namespace Android.Widget
 
     public class LinearLayout : ViewGroup
     {
-        public const int Horizontal = 0;
         public const int Vertical = 1;
         public LinearLayout(Context context) : base(context) { }
     }
@@ -35,11 +34,6 @@ namespace Android.Widget
     public class FrameLayout : ViewGroup
     {
         public FrameLayout(Context context) : base(context) { }
-    }
-
-    public class ScrollView : FrameLayout
-    {
-        public ScrollView(Context context) : base(context) { }
     }
 
     public class TextView : View
