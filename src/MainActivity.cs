@@ -63,6 +63,9 @@ namespace WellaTor
         // Foto/Scan counters
         TextView CounterToSync;
 
+        // Set once the settings buttons are wired
+        bool settingsWired;
+
         /// <summary>
         /// Binds the views, loads the pairing state, wires navigation and the permissions dialog,
         /// and sets a default for useOldBool on first run.
@@ -111,7 +114,36 @@ namespace WellaTor
             {
                 ShowInfo();
             };
-            // The info buttons are wired once here, since ShowInfo runs on every visit.
+            // The info and pairing buttons are wired once here, since ShowInfo and ShowLoginScreen
+            // run on every visit.
+            Auto1Button.Click += (c, e) =>
+            {
+                // Skipping writes "Skipped" under every pairing key. LoadPairInfo, ShowInfo and
+                // StartPairTest all treat that value as not paired, and it keeps PairName
+                // non-empty so the pairing screen is not shown again.
+                ISharedPreferencesEditor preferencesEditor = Application.Context.GetSharedPreferences(GetString(Resource.String.PairPrefix_PairFile), FileCreationMode.Private).Edit();
+                preferencesEditor.PutString("PairId", "Skipped");
+                preferencesEditor.PutString("PairIdSplit", "Skipped");
+                preferencesEditor.PutString("PairName", "Skipped");
+                preferencesEditor.PutString("PairServer", "Skipped");
+                preferencesEditor.PutString("PairSoort", "Skipped");
+                preferencesEditor.PutString("PairVestiging", "Skipped");
+                preferencesEditor.Commit();
+                // The restart reloads the screen so LoadPairInfo takes the skipped branch.
+                Finish();
+                StartActivity(typeof(MainActivity));
+            };
+            Auto2Button.Click += (c, e) =>
+            {
+                OpenScannerAsync();
+            };
+            // Cancel restarts the activity, which restores the home screen from the stored
+            // pairing.
+            PairCancelButton.Click += (c, e) =>
+            {
+                Finish();
+                StartActivity(typeof(MainActivity));
+            };
             InfoPairTestButton.Click += (c, e) =>
             {
                 StartPairTest();
@@ -343,40 +375,12 @@ namespace WellaTor
             SettingsButton.Visibility = ViewStates.Gone;
             FindViewById<TextView>(Resource.Id.headerCalravel).Visibility = ViewStates.Gone;
             FindViewById<TextView>(Resource.Id.pairInfo).Visibility = ViewStates.Gone;
-            Auto1Button.Click += (c, e) =>
-            {
-                // Skipping writes "Skipped" under every pairing key. LoadPairInfo, ShowInfo and
-                // StartPairTest all treat that value as not paired, and it keeps PairName
-                // non-empty so the pairing screen is not shown again.
-                ISharedPreferencesEditor preferencesEditor = Application.Context.GetSharedPreferences(GetString(Resource.String.PairPrefix_PairFile), FileCreationMode.Private).Edit();
-                preferencesEditor.PutString("PairId", "Skipped");
-                preferencesEditor.PutString("PairIdSplit", "Skipped");
-                preferencesEditor.PutString("PairName", "Skipped");
-                preferencesEditor.PutString("PairServer", "Skipped");
-                preferencesEditor.PutString("PairSoort", "Skipped");
-                preferencesEditor.PutString("PairVestiging", "Skipped");
-                preferencesEditor.Commit();
-                // The restart reloads the screen so LoadPairInfo takes the skipped branch.
-                Finish();
-                StartActivity(typeof(MainActivity));
-            };
-            Auto2Button.Click += (c, e) =>
-            {
-                OpenScannerAsync();
-            };
             // Cancel is offered only when the pairing screen is opened from settings, where a
             // pairing may already exist.
             if (!firstLaunch)
             {
                 PairCancelButton.Visibility = ViewStates.Visible;
             }
-            // Cancel restarts the activity, which restores the home screen from the stored
-            // pairing.
-            PairCancelButton.Click += (c, e) =>
-            {
-                Finish();
-                StartActivity(typeof(MainActivity));
-            };
         }
 
         // Show settings
@@ -405,6 +409,10 @@ namespace WellaTor
             isScannerSwitch.Checked = sharedPreferences.GetBoolean("isScannerBool", false);
             UseOldSwitch.Checked = sharedPreferences.GetBoolean("useOldBool", false);
 
+            // The buttons are wired on the first visit only; the switches and the editor they use
+            // are the same objects on every visit.
+            if (settingsWired) return;
+            settingsWired = true;
             // Switch values are saved before the pairing screen opens, because that screen only
             // leaves by restarting the activity.
             SettingsOpen.Click += (c, e) =>

@@ -63,6 +63,20 @@ namespace Tests
         }
 
         [Fact]
+        public void SkipAfterTwoSettingsVisitsLeavesOneHomeScreen()
+        {
+            StartHome();
+            Phone.Tap("settingsButton");
+            Phone.Tap("DoneSettingsButton");
+            Phone.Tap("settingsButton");
+            Phone.Tap("settingsOpenButton");
+            Phone.Tap("auto1");
+            Assert.Single(Phone.Activities);
+            Phone.Back();
+            Assert.Empty(Phone.Activities);
+        }
+
+        [Fact]
         public void SkipWorksWithoutServerAndIsRemembered()
         {
             StartHome();
