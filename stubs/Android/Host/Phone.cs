@@ -219,16 +219,14 @@ namespace Host
         /// <summary>Starts the launcher activity.</summary>
         public void Start() => Do(() => Launch(new Intent(App, launcher)));
 
-        /// <summary>The view with this android:id that the user sees: in the open dialog first, then the scanner's
-        /// overlay, then the top activity.</summary>
+        /// <summary>The view with this android:id that the user sees: the camera covers everything, the scanner shows
+        /// only its overlay, an open dialog only its own views; else the top activity.</summary>
         public View Find(string id)
         {
             int value = Table.Id("Id", id);
-            var roots = new List<View>();
-            if (OpenDialog != null) roots.AddRange(OpenDialog.Views);
-            if (scanner != null && scannerView.CustomOverlay != null) roots.Add(scannerView.CustomOverlay);
-            if (Top?.Content != null) roots.Add(Top.Content);
-            return roots.Select(r => Shown(r, value)).FirstOrDefault(v => v != null) ?? throw new PhoneException($"{id} is not on the screen");
+            if (camera != null) throw new PhoneException("the camera is open");
+            var roots = scanner != null ? new[] { scannerView.CustomOverlay } : OpenDialog?.Views.ToArray() ?? new[] { Top?.Content };
+            return roots.Where(r => r != null).Select(r => Shown(r, value)).FirstOrDefault(v => v != null) ?? throw new PhoneException($"{id} is not on the screen");
         }
 
         static View Shown(View view, int id)
