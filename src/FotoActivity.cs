@@ -669,15 +669,15 @@ namespace WellaTor
             {
                 //#region Zet om en delete
 
+                System.IO.File.Delete(file.ToString());
+
                 Java.IO.File curImage = new Java.IO.File(Functies.FotoFolder + "/" + curFileName);
-                // The media scanner is told about the path before the file is deleted, so the
+                // The media scanner is told about the path after the file is deleted, so the
                 // gallery can drop its entry.
                 Intent mediaScanIntent = new Intent(Intent.ActionMediaScannerScanFile);
                 Android.Net.Uri contentUri = Android.Net.Uri.FromFile(curImage);
                 mediaScanIntent.SetData(contentUri);
                 SendBroadcast(mediaScanIntent);
-
-                System.IO.File.Delete(file.ToString());
 
                 //#endregion
             }

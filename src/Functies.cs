@@ -324,7 +324,7 @@ namespace WellaTor
       var bestaandeRegel = db.Table<ScanRegel>().Where(w => w.Soort == soortInt && w.Code1 == code1 && w.Code2 == code2 && w.Code3 == code3).FirstOrDefault();
       if (bestaandeRegel != null)
       {
-        bestaandeRegel.Amount += 1;
+        bestaandeRegel.Amount += amount;
         db.Update(bestaandeRegel);
         return bestaandeRegel;
       }
@@ -458,7 +458,7 @@ namespace WellaTor
         case ScanSoorten.OrafVerwerken:
         case ScanSoorten.OnderdelenVerwijderen:
         case ScanSoorten.Classificatie:
-          autos = datalines.Where(P => P[0].StartsWith(((int)scanSoort).ToString())).Select(w => w[2]).ToArray();
+          autos = datalines.Where(P => P[0] == ((int)scanSoort).ToString()).Select(w => w[2]).ToArray();
           break;
       }
       return autos;

@@ -280,6 +280,7 @@ namespace WellaTor
                         if (!IsKorteVariant(result, ScanType))
                         {
                             bool isMatch = AddScanAsync(result);
+                            PlayFeedback(isMatch);
                             if (!isMatch)
                             {
                                 //SHOW SCAN ERROR + AGAIN

@@ -1140,10 +1140,12 @@ namespace WellaTor
             // reference to the Regels list itself, so Regels must never be reassigned to a new
             // list.
             List<ScanRegel> regellijst = Regels.ToList();
-            // Vehicle counting merges rows on Code1, which holds the scanned vehicle code. Every
-            // other type merges on Code2, where the scanned part or article code goes (Code1 is
-            // "GEENLOC" for those). A repeat scan raises Amount by 1 instead of adding a new row.
-            if (CurrentScanSoorten == Functies.ScanSoorten.VoertuigenInventariseren)
+            // Vehicle counting, vehicle write-off and classification merge rows on Code1, which
+            // holds the scanned code. Every other type merges on Code2, where the scanned part or
+            // article code goes (Code1 is "GEENLOC" for those). A repeat scan raises Amount by 1
+            // instead of adding a new row.
+            if (CurrentScanSoorten == Functies.ScanSoorten.VoertuigenInventariseren || CurrentScanSoorten == Functies.ScanSoorten.OrafVerwerken
+                || CurrentScanSoorten == Functies.ScanSoorten.Classificatie)
             {
                 if (regellijst.Any(w => w.Code1 == regel.Code1))
                 {

@@ -105,7 +105,22 @@ namespace Tests
             Phone.Input("AB");
             Phone.Button("positive");
             Assert.DoesNotContain("dialog:", Screen);
-            Assert.Equal(new[] { "8|O1234567890123456|AB|GEENLOC|1" }, Rows());
+            Manual("btn_Hand", "O1234567890123457");
+            Phone.Input("AB");
+            Phone.Button("positive");
+            Assert.Contains("1: lblBarcode: O1234567890123457  lblAmount: 1", Screen);
+            Assert.Equal(new[] { "8|O1234567890123456|AB|GEENLOC|1", "8|O1234567890123457|AB|GEENLOC|1" }, Rows());
+        }
+
+        [Fact]
+        public void VehicleWriteOffListsEachVehicle()
+        {
+            OpenTab(11);
+            Manual("btn_Hand", "V1234567890123456");
+            Manual("btn_Hand", "V1234567890123457");
+            Manual("btn_Hand", "V1234567890123457");
+            Assert.Contains("0: lblBarcode: V1234567890123456  lblAmount: 1", Screen);
+            Assert.Contains("1: lblBarcode: V1234567890123457  lblAmount: 2", Screen);
         }
 
         [Theory]

@@ -52,7 +52,9 @@ namespace WellaTor.Resources.layout
                 amountPicker.Tag = position;
 
                 // The picker replaces the amount label only when the code shown for this activity
-                // matches the Artikel barcode pattern.
+                // matches the Artikel barcode pattern; a reused row starts from the layout's state.
+                lblAmount.Visibility = ViewStates.Visible;
+                amountPicker.Visibility = ViewStates.Gone;
                 if (IsLocatieActivity)
                 {
                     if (item.CodeLocatieActivityList != null)
@@ -95,6 +97,7 @@ namespace WellaTor.Resources.layout
                 if (amountPicker != null)
                     amountPicker.Value = item.Amount;
 
+                amountPicker.ValueChanged -= AmountPicker_ValueChanged;
                 amountPicker.ValueChanged += new EventHandler<NumberPicker.ValueChangeEventArgs>(AmountPicker_ValueChanged);
             }
 
