@@ -427,13 +427,13 @@ namespace WellaTor
       switch (scanSoort)
       {
         case ScanSoorten.ArtikelenInventariseren:
-          autos = datalines.Where(P => P[0] == 999.ToString() && (locCode == null ? null : P[1]) == locCode && P[2].StartsWith("A")).Select(w => w[2]).ToArray();
+          autos = datalines.Where(P => P[0] == ((int)ScanSoorten.OnderdelenInventariseren).ToString() && (locCode == null ? null : P[1]) == locCode && P[2].StartsWith("A")).Select(w => w[2]).ToArray();
           break;
         case ScanSoorten.ArtikelenPlaatsen:
-          autos = datalines.Where(P => P[0] == 1.ToString() && (locCode == null ? null : P[1]) == locCode && P[2].StartsWith("A")).Select(w => w[2]).ToArray();
+          autos = datalines.Where(P => P[0] == ((int)ScanSoorten.OnderdelenPlaatsen).ToString() && (locCode == null ? null : P[1]) == locCode && P[2].StartsWith("A")).Select(w => w[2]).ToArray();
           break;
         case ScanSoorten.ArtikelenVerkopen:
-          autos = datalines.Where(P => P[0] == 3.ToString() && P[2].StartsWith("A")).Select(w => w[2]).ToArray();
+          autos = datalines.Where(P => P[0] == ((int)ScanSoorten.BulkVerkoop).ToString() && P[2].StartsWith("A")).Select(w => w[2]).ToArray();
           break;
         case ScanSoorten.OnderdelenPlaatsen:
         case ScanSoorten.BulkPlaatsen:
@@ -453,7 +453,7 @@ namespace WellaTor
           autos = datalines.Where(P => P[0] == ((int)scanSoort).ToString() && (locCode == null ? null : P[1]) == locCode && P[2].StartsWith("V")).Select(w => w[2]).ToArray();
           break;
         case ScanSoorten.BulkVerkoop:
-          autos = datalines.Where(P => P[0] == 3.ToString() && P[2].StartsWith("O")).Select(w => w[2]).ToArray();
+          autos = datalines.Where(P => P[0] == ((int)ScanSoorten.BulkVerkoop).ToString() && P[2].StartsWith("O")).Select(w => w[2]).ToArray();
           break;
         case ScanSoorten.OrafVerwerken:
         case ScanSoorten.OnderdelenVerwijderen:
@@ -524,9 +524,7 @@ namespace WellaTor
         TryHarder = false
       };
 
-      var result = await CustomScanner.Scan(opties);
-
-      return result;
+      return await CustomScanner.Scan(opties);
 
     }
 
@@ -583,9 +581,8 @@ namespace WellaTor
         var response = await client.ExecuteAsync(request);
         if (response.StatusCode == System.Net.HttpStatusCode.OK)
         {
-          var serverDatum = System.DateTime.ParseExact(response.Content.ToString().Replace("\"","").Replace(@"\", ""), "dd/MM/yyyy HH:mm:ss",
-                                                        System.Globalization.CultureInfo.InvariantCulture);
-          return serverDatum;
+          return System.DateTime.ParseExact(response.Content.Replace("\"","").Replace(@"\", ""), "dd/MM/yyyy HH:mm:ss",
+                                             System.Globalization.CultureInfo.InvariantCulture);
         }
         return null;
       }
@@ -628,8 +625,7 @@ namespace WellaTor
       using (var generator = new TimeBasedPasswordGenerator(false, key))
       {
         generator.Timestamp = datetime;
-        var password = generator.GeneratedPassword;
-        return password;
+        return generator.GeneratedPassword;
       }
     }
 

@@ -2,6 +2,7 @@ using Android.Content;
 using WellaTor.Resources.layout;
 using SQLite;
 using System;
+using static WellaTor.Functies;
 
 namespace WellaTor
 {
@@ -23,7 +24,7 @@ namespace WellaTor
 
         /// <summary>
         /// Shown in the scanner list for the Soort values listed in CodeScannerActivityList, and in
-        /// the location list only when Soort is 7.
+        /// the location list only when Soort is VoertuigenInventariseren.
         /// </summary>
         public string Code1 { get; set; }
 
@@ -67,9 +68,12 @@ namespace WellaTor
         {
             get
             {
-                // Code1 is shown for these Soort values, and for Soort 7 only when Code2 is
-                // exactly "LEEG9999"; every other Soort shows Code2, which can be null.
-                if (Soort == 1 || Soort == 11 || Soort == 2 || Soort == 77 || Soort == 78 || Soort == 999 || Soort == 998 || Soort == 88 || Soort == 8 || Soort == 5 || (Soort == 7 && Code2 == "LEEG9999"))
+                // Code1 is shown for these Soort values, and for VoertuigenInventariseren only when
+                // Code2 is exactly "LEEG9999"; every other Soort shows Code2, which can be null.
+                if (Soort == (int)ScanSoorten.OnderdelenPlaatsen || Soort == (int)ScanSoorten.ArtikelenPlaatsen || Soort == (int)ScanSoorten.BulkPlaatsen
+                    || Soort == (int)ScanSoorten.LocatiesVerhuizen || Soort == (int)ScanSoorten.ArtikelenVerhuizen || Soort == (int)ScanSoorten.OnderdelenInventariseren
+                    || Soort == (int)ScanSoorten.ArtikelenInventariseren || Soort == (int)ScanSoorten.VoertuigenPlaatsen || Soort == (int)ScanSoorten.Classificatie
+                    || Soort == (int)ScanSoorten.OrafVerwerken || (Soort == (int)ScanSoorten.VoertuigenInventariseren && Code2 == "LEEG9999"))
                     return Code1;
                 else
                     return Code2;
@@ -84,9 +88,9 @@ namespace WellaTor
         {
             get
             {
-                // Only Soort 7 shows Code1 here, so the same row can show a different code than in
-                // the scanner list.
-                if (Soort == 7)
+                // Only VoertuigenInventariseren shows Code1 here, so the same row can show a different
+                // code than in the scanner list.
+                if (Soort == (int)ScanSoorten.VoertuigenInventariseren)
                     return Code1;
                 else
                     return Code2;
