@@ -485,7 +485,6 @@ namespace WellaTor
                     if (networkCapabilities.HasTransport(Net.TransportType.Wifi))
                     {
                         Net.Wifi.WifiManager wifi = (Net.Wifi.WifiManager)Application.Context.GetSystemService(Context.WifiService);
-                        var adress = wifi.DhcpInfo.Netmask.ToString();
                         Net.Wifi.WifiInfo info = wifi.ConnectionInfo;
                         // Android returns the SSID in double quotes, which are removed for
                         // display.
@@ -554,10 +553,10 @@ namespace WellaTor
                         LoadingIcon.StartAnimation(animation);
                         // A null result means the server could not be reached; otherwise the
                         // returned time is passed on to the pairing check.
-                        DateTime? isTest = await Functies.CheckServer(sharedPreferences.GetString("PairServer", ""));
-                        if (isTest != null)
+                        DateTime? ServerTime = await Functies.CheckServer(sharedPreferences.GetString("PairServer", ""));
+                        if (ServerTime != null)
                         {
-                            if (await Functies.CheckKoppeling(pairServer, calravelId, isTest))
+                            if (await Functies.CheckKoppeling(pairServer, calravelId, ServerTime))
                             {
                                 ShowDialogBox(GetString(Resource.String.Sync_90), "");
                             }
@@ -596,7 +595,7 @@ namespace WellaTor
         {
             // The cache file adds one to the count when it has at least one line, however many
             // lines it holds. For example, 3 photos, 2 scans and a non-empty cache give 6.
-            var fileCache = System.IO.File.Exists(Functies.CacheFile) && System.IO.File.ReadAllLines(Functies.CacheFile.ToString()).Length > 0 ? true : false;
+            var fileCache = System.IO.File.Exists(Functies.CacheFile) && System.IO.File.ReadAllLines(Functies.CacheFile).Length > 0;
             int Counter = Functies.FotoFiles.Length + Functies.ScanFiles.Length + (fileCache ? 1 : 0);
             CounterToSync = FindViewById<TextView>(Resource.Id.SyncCounter);
             // Zero items shows a separate text instead of "0" followed by the label.
@@ -617,17 +616,16 @@ namespace WellaTor
         /// Convert.ToInt32 throws if group 4 is empty or not numeric. An empty group 5 is stored as
         /// "".
         /// </summary>
-        private void Processcode(Match trim)
+        private void Processcode(Match match)
         {
-            var result = ResultString.ToString();
             ISharedPreferences preferences = Application.Context.GetSharedPreferences(GetString(Resource.String.PairPrefix_PairFile), FileCreationMode.Private);
             var preferencesEditor = preferences.Edit();
-            preferencesEditor.PutString("PairId", trim.Groups[1].Value);
-            preferencesEditor.PutString("PairIdSplit", trim.Groups[1].Value.Split("_")[0]);
-            preferencesEditor.PutString("PairName", trim.Groups[2].Value);
-            preferencesEditor.PutString("PairServer", trim.Groups[3].Value);
-            preferencesEditor.PutInt("PairSoort", Convert.ToInt32(trim.Groups[4].Value));
-            string vestId = Convert.ToString(trim.Groups[5].Value);
+            preferencesEditor.PutString("PairId", match.Groups[1].Value);
+            preferencesEditor.PutString("PairIdSplit", match.Groups[1].Value.Split("_")[0]);
+            preferencesEditor.PutString("PairName", match.Groups[2].Value);
+            preferencesEditor.PutString("PairServer", match.Groups[3].Value);
+            preferencesEditor.PutInt("PairSoort", Convert.ToInt32(match.Groups[4].Value));
+            string vestId = match.Groups[5].Value;
             if (!string.IsNullOrEmpty(vestId))
             {
                 preferencesEditor.PutString("PairVestiging", vestId);

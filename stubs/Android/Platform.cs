@@ -54,12 +54,6 @@ namespace Android.Net
 
     namespace Wifi
     {
-        public class DhcpInfo
-        {
-            public int IpAddress => Phone.Current.WifiOn ? Phone.IpAddress : 0;
-            public int Netmask => Phone.Current.WifiOn ? 0x00FFFFFF : 0;
-        }
-
         public class WifiInfo
         {
             public string SSID => Phone.Current.WifiOn ? "\"" + Phone.Ssid + "\"" : "<unknown ssid>";
@@ -68,7 +62,6 @@ namespace Android.Net
 
         public class WifiManager
         {
-            public DhcpInfo DhcpInfo => new DhcpInfo();
             public WifiInfo ConnectionInfo => new WifiInfo();
         }
     }
