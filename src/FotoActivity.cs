@@ -105,7 +105,7 @@ namespace WellaTor
 
             OnlineSwitch = FindViewById<Switch>(Resource.Id.OnlineSwitch);
             OnlineSwitch.Checked = Preferences.GetBoolean("onlineBool", true);
-            // The thumb is teal when online and red when offline. The handler above applies the
+            // The thumb is teal when online and red when offline. The handler below applies the
             // same rule on every change.
             OnlineSwitch.ThumbDrawable.SetColorFilter(BlendModeColorFilterCompat.CreateBlendModeColorFilterCompat(OnlineSwitch.Checked ? Color.Rgb(70, 189, 191) : Color.Rgb(194, 47, 47), BlendModeCompat.SrcAtop));
             OnlineSwitch.CheckedChange += delegate (object c, CompoundButton.CheckedChangeEventArgs e)
@@ -294,8 +294,8 @@ namespace WellaTor
 
         private void PlayFeedback(bool isMatch)
         {
-            var v = (Vibrator)GetSystemService(Context.VibratorService);
-            Functies.PlayFeedback(isMatch, this, Preferences, v);
+            var vibrator = (Vibrator)GetSystemService(Context.VibratorService);
+            Functies.PlayFeedback(isMatch, this, Preferences, vibrator);
         }
 
         private async void OpenScannerAsync()
@@ -319,21 +319,21 @@ namespace WellaTor
                 else
                 {
                     PlayFeedback(false);
-                    Android.App.AlertDialog.Builder d = new Android.App.AlertDialog.Builder(this);
-                    d.SetTitle(GetString(Resource.String.scancode) + scanString + GetString(Resource.String.is_niet_bekend_op_wis_melding));
-                    var dialog = d.Create();
+                    Android.App.AlertDialog.Builder builder = new Android.App.AlertDialog.Builder(this);
+                    builder.SetTitle(GetString(Resource.String.scancode) + scanString + GetString(Resource.String.is_niet_bekend_op_wis_melding));
+                    var dialog = builder.Create();
                     // The lambda captures the variable dialog, not the object. Reassigning it
                     // below makes OK dismiss the dialog that is actually shown.
-                    d.SetPositiveButton(GetString(Resource.String.Ok), (senderAlert, args) => dialog.Dismiss());
+                    builder.SetPositiveButton(GetString(Resource.String.Ok), (senderAlert, args) => dialog.Dismiss());
                     if (!IsScanner)
                     {
                         // The scan-again option is offered only in camera mode. In scanner mode
                         // the hardware scanner is used instead.
-                        d.SetNeutralButton(GetString(Resource.String.scannen_invoeren_nogmaals), (senderAlert, args) => { dialog.Dismiss(); OpenScannerAsync(); });
+                        builder.SetNeutralButton(GetString(Resource.String.scannen_invoeren_nogmaals), (senderAlert, args) => { dialog.Dismiss(); OpenScannerAsync(); });
                     }
                     // A new dialog is created after all buttons are set, so it includes the
                     // neutral button when that was added.
-                    dialog = d.Create();
+                    dialog = builder.Create();
                     dialog.Show();
                 }
             }
@@ -378,10 +378,10 @@ namespace WellaTor
 
         private void InputMenu()
         {
-            var et = new EditText(this);
+            var input = new EditText(this);
             Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(this);
             alert.SetTitle(GetString(Resource.String.Handmatig_artikelnummer_invoeren));
-            alert.SetView(et);
+            alert.SetView(input);
             alert.SetPositiveButton(GetString(Resource.String.opslaan), (EventHandler<DialogClickEventArgs>)null);
             alert.SetNegativeButton(GetString(Resource.String.annuleren), (EventHandler<DialogClickEventArgs>)null);
             var dialog = alert.Create();
@@ -396,7 +396,7 @@ namespace WellaTor
             {
                 // Short input is expanded with the pairing split value loaded in OnResume. An
                 // empty value is passed when the device was never paired.
-                string longScancode = Functies.ShortToLongVariant(et.Text.ToUpperInvariant(), IdSplit);
+                string longScancode = Functies.ShortToLongVariant(input.Text.ToUpperInvariant(), IdSplit);
 
                 if (Functies.BarcodeIsMatch(longScancode, Functies.BarcodeSoorten.Onderdeel | Functies.BarcodeSoorten.OnderdeelAM2 | Functies.BarcodeSoorten.OnderdeelPinacle | Functies.BarcodeSoorten.OnderdeelPromasy | Functies.BarcodeSoorten.Voertuig | Functies.BarcodeSoorten.VoertuigAM2 | Functies.BarcodeSoorten.ARNTag | Functies.BarcodeSoorten.Artikel))
                 {
@@ -429,7 +429,7 @@ namespace WellaTor
                 {
                     //#region Opslaan
 
-                    if ((int)Build.VERSION.SdkInt >= 29)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.Q)
                     {
                         AlertDialog.Builder save = new AlertDialog.Builder(this);
                         save.SetTitle(GetString(Resource.String.FM_Save_dialog_title));
@@ -471,7 +471,7 @@ namespace WellaTor
                             var yesButton = dialog1.GetButton((int)DialogButtonType.Positive);
                             var noButton1 = dialog1.GetButton((int)DialogButtonType.Negative);
 
-                            yesButton.Click += delegate (object p, EventArgs args)
+                            yesButton.Click += delegate (object yesSender, EventArgs args)
                             {
                                 foreach (string file in imageFiles)
                                 {
@@ -482,7 +482,7 @@ namespace WellaTor
                                 FotoCounter.Text = string.Format("{0} {1}", GetString(Resource.String.fotos_klaar_om_te_verzenden), 0);
                                 dialog1.Dismiss();
                             };
-                            noButton1.Click += delegate (object et, EventArgs args)
+                            noButton1.Click += delegate (object noSender, EventArgs args)
                             {
                                 dialog1.Dismiss();
                             };
@@ -560,8 +560,8 @@ namespace WellaTor
 
                         if (ServerTime != null)
                         {
-                            bool c = await Functies.CheckKoppeling(Server, Id, ServerTime);
-                            if (c)
+                            bool check = await Functies.CheckKoppeling(Server, Id, ServerTime);
+                            if (check)
                             {
                                 int fotocount = Functies.FotoFiles.Count();
 
@@ -579,14 +579,14 @@ namespace WellaTor
                                     // is never shown here. ProcessedFotoCount is a field that this
                                     // method never resets. A value above 100 stops the loop and is
                                     // handled as a cancelled sync.
-                                    int prcnt = (int)(ProcessedFotoCount / (decimal)fotocount * 100);
-                                    if (prcnt > 100)
+                                    int percentage = (int)(ProcessedFotoCount / (decimal)fotocount * 100);
+                                    if (percentage > 100)
                                     {
-                                        prcnt = 100;
+                                        percentage = 100;
                                         cancelled = true;
                                         break;
                                     }
-                                    LoadingText.Text = prcnt.ToString() + "%";
+                                    LoadingText.Text = percentage.ToString() + "%";
                                     ProcessedFotoCount++;
                                 }
 
@@ -659,17 +659,17 @@ namespace WellaTor
 
         private async Task SendImageTask(string file, DateTime? datetime)
         {
-            var fileSplit = file.ToString().Split('/');
+            var fileSplit = file.Split('/');
             string curFileName = fileSplit.Last();
             // A null result from StuurFile counts as success. Only then is the local file removed.
             // Any other result keeps the file and counts it in FailedTasks, so it can be sent
             // again on a later sync.
-            var t = await Functies.StuurFile(System.IO.File.ReadAllBytes(file.ToString()), curFileName, true, Server, Id, datetime);
-            if (t == null)
+            var error = await Functies.StuurFile(System.IO.File.ReadAllBytes(file), curFileName, true, Server, Id, datetime);
+            if (error == null)
             {
                 //#region Zet om en delete
 
-                System.IO.File.Delete(file.ToString());
+                System.IO.File.Delete(file);
 
                 Java.IO.File curImage = new Java.IO.File(Functies.FotoFolder + "/" + curFileName);
                 // The media scanner is told about the path after the file is deleted, so the

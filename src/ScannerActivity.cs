@@ -127,7 +127,6 @@ namespace WellaTor
             #region Waarden is scanner / if old
             IsLoading = false;
             ISharedPreferences prefs = Application.Context.GetSharedPreferences(GetString(Resource.String.preference_file_key), FileCreationMode.Private);
-            ISharedPreferencesEditor editor = prefs.Edit();
             IsScanner = prefs.GetBoolean("isScannerBool", false);
             IsOld = prefs.GetBoolean("useOldBool", false);
             #endregion
@@ -227,8 +226,8 @@ namespace WellaTor
                 Android.App.AlertDialog dialog = builder.Create();
                 dialog.Show();
 
-                Button b = dialog.GetButton((int)DialogButtonType.Positive);
-                b.Click += (object sender, EventArgs args) =>
+                Button okButton = dialog.GetButton((int)DialogButtonType.Positive);
+                okButton.Click += (object sender, EventArgs args) =>
                 {
                     dialog.Dismiss();
                 };
@@ -616,9 +615,9 @@ namespace WellaTor
             if (File.Exists(Functies.CacheFile))
             {
                 if (!File.Exists(scanFilePath)) { File.WriteAllText(scanFilePath, string.Empty); }
-                if (File.ReadAllLines(Functies.CacheFile.ToString()).Length != 0)
+                if (File.ReadAllLines(Functies.CacheFile).Length != 0)
                 {
-                    foreach (string line in File.ReadAllLines(Functies.CacheFile.ToString()))
+                    foreach (string line in File.ReadAllLines(Functies.CacheFile))
                     {
                         System.IO.File.AppendAllText(scanFilePath, line + "\r\n");
                     }
@@ -653,17 +652,17 @@ namespace WellaTor
             Regels.Clear();
             ListAdapter.NotifyDataSetChanged();
 
-            DirectoryInfo d = new DirectoryInfo(Functies.ScanFolder.ToString());
+            DirectoryInfo scanDirectory = new DirectoryInfo(Functies.ScanFolder);
             // The files are sorted by creation time so they are synced, or listed, oldest first.
-            List<string> files = d.GetFiles("*.txt*").OrderBy(p => p.CreationTime).Select(w => w.FullName).ToList();
-            if (Directory.GetFiles(Functies.ScanFolder.ToString(), "*.txt*").Length > 0)
+            List<string> files = scanDirectory.GetFiles("*.txt*").OrderBy(p => p.CreationTime).Select(w => w.FullName).ToList();
+            if (Directory.GetFiles(Functies.ScanFolder, "*.txt*").Length > 0)
             {
                 // "Skipped" means pairing was skipped. The scans can then only be shared or
                 // deleted by hand through a file dialog, which is only offered from SDK level 29
                 // up.
                 if(Id == "Skipped")
                 {
-                    if((int)Build.VERSION.SdkInt >= 29)
+                    if(Build.VERSION.SdkInt >= BuildVersionCodes.Q)
                     {
                         Dialog popupDialog = new Dialog(this);
                         popupDialog.SetContentView(Resource.Layout.dialog_file_manager);
@@ -699,13 +698,13 @@ namespace WellaTor
                             Android.App.AlertDialog dialog = builder.Create();
                             dialog.Show();
 
-                            Button b = dialog.GetButton((int)DialogButtonType.Positive);
-                            Button b2 = dialog.GetButton((int)DialogButtonType.Negative);
-                            Button b3 = dialog.GetButton((int)DialogButtonType.Neutral);
+                            Button shareButton = dialog.GetButton((int)DialogButtonType.Positive);
+                            Button deleteButton = dialog.GetButton((int)DialogButtonType.Negative);
+                            Button closeButton = dialog.GetButton((int)DialogButtonType.Neutral);
                             bool isVerwijder = false;
                             // After sharing, the user is asked separately whether to delete the
                             // file, because the share may have been cancelled.
-                            b.Click += async (object shareSender, EventArgs args1) =>
+                            shareButton.Click += async (object shareSender, EventArgs args1) =>
                             {
                                 dialog.Dismiss();
                                 var file = new ShareFileRequest
@@ -726,7 +725,7 @@ namespace WellaTor
 
                                 Button confirmButton = confirmDialog.GetButton((int)DialogButtonType.Positive);
                                 Button cancelButton = confirmDialog.GetButton((int)DialogButtonType.Negative);
-                                confirmButton.Click += (object p, EventArgs args2) =>
+                                confirmButton.Click += (object confirmSender, EventArgs args2) =>
                                 {
                                     System.IO.File.Delete(items.ElementAt(args).Item2);
                                     // args is the row position taken when the row was tapped.
@@ -737,9 +736,9 @@ namespace WellaTor
                                     GetCount();
                                     confirmDialog.Dismiss();
                                 };
-                                cancelButton.Click += (object w, EventArgs args2) => { confirmDialog.Dismiss(); };
+                                cancelButton.Click += (object cancelSender, EventArgs args2) => { confirmDialog.Dismiss(); };
                             };
-                            b2.Click += (object id, EventArgs args1) =>
+                            deleteButton.Click += (object deleteSender, EventArgs args1) =>
                             {
                                 // The first Delete press only changes the dialog text into a
                                 // warning, and the file is deleted on the second press.
@@ -759,7 +758,7 @@ namespace WellaTor
                                 }
                                 isVerwijder = true;
                             };
-                            b3.Click += (object neutralSender, EventArgs args1) => { dialog.Dismiss(); };
+                            closeButton.Click += (object closeSender, EventArgs args1) => { dialog.Dismiss(); };
                         };
                     }
                     else
@@ -990,20 +989,20 @@ namespace WellaTor
                             break;
                         case Functies.ScanSoorten.Classificatie:
                             #region Vraag verkooptarief
-                            EditText arninput = new EditText(this);
+                            EditText tariefInput = new EditText(this);
                             Android.App.AlertDialog.Builder builder = new Android.App.AlertDialog.Builder(this);
-                            builder.SetView(arninput);
+                            builder.SetView(tariefInput);
                             builder.SetPositiveButton(GetString(Resource.String.button_confirm), (System.EventHandler<DialogClickEventArgs>)null);
                             builder.SetNegativeButton(GetString(Resource.String.cancel_nosync_server_files), (System.EventHandler<DialogClickEventArgs>)null);
                             builder.SetTitle(GetString(Resource.String.title_orafd_prijs));
                             Android.App.AlertDialog dialog = builder.Create();
                             dialog.Show();
 
-                            Button b = dialog.GetButton((int)DialogButtonType.Positive);
-                            Button c = dialog.GetButton((int)DialogButtonType.Negative);
-                            b.Click += (object sender, EventArgs args) =>
+                            Button confirmButton = dialog.GetButton((int)DialogButtonType.Positive);
+                            Button cancelButton = dialog.GetButton((int)DialogButtonType.Negative);
+                            confirmButton.Click += (object sender, EventArgs args) =>
                             {
-                                ResultString = arninput.Text.ToString();
+                                ResultString = tariefInput.Text;
                                 // The classification code must be 1 to 3 characters long. Anything
                                 // else keeps the dialog open and shows an error.
                                 if(ResultString.Length < 4 && ResultString.Length > 0)
@@ -1017,7 +1016,7 @@ namespace WellaTor
                                     Toast.MakeText(this, this.GetString(Resource.String.error_item_not_recognised), ToastLength.Short).Show();
                                 }
                             };
-                            c.Click += (object sender, EventArgs args) => { dialog.Dismiss(); };
+                            cancelButton.Click += (object sender, EventArgs args) => { dialog.Dismiss(); };
                             #endregion
                             break;
                         case Functies.ScanSoorten.OrafVerwerken:
@@ -1099,10 +1098,10 @@ namespace WellaTor
             dialog.Show();
             // AdjustNothing keeps the keyboard from resizing the screen behind the input dialog.
             this.Window.SetSoftInputMode(SoftInput.AdjustNothing);
-            Button b = dialog.GetButton((int)DialogButtonType.Positive);
-            Button c = dialog.GetButton((int)DialogButtonType.Negative);
+            Button confirmButton = dialog.GetButton((int)DialogButtonType.Positive);
+            Button cancelButton = dialog.GetButton((int)DialogButtonType.Negative);
             #region ButtonCommandos
-            b.Click += (object sender, EventArgs args) =>
+            confirmButton.Click += (object sender, EventArgs args) =>
             {
                 ResultString = input.Text.ToUpperInvariant();
                 // Item codes typed for these types may be short forms. ShortToLongVariant expands
@@ -1124,7 +1123,7 @@ namespace WellaTor
                     dialog.Dismiss();
                 }
             };
-            c.Click += (object sender, EventArgs args) => { dialog.Dismiss(); };
+            cancelButton.Click += (object sender, EventArgs args) => { dialog.Dismiss(); };
             #endregion
         }
         #endregion
@@ -1186,7 +1185,7 @@ namespace WellaTor
             // plus the rows of this type still in the database.
             int counted = Functies.GetPreviousScans(CurrentScanSoorten).Length;
             counted += Functies.Database.Table<ScanRegel>().Where(w => w.Soort == (int)CurrentScanSoorten).Count();
-            Counter.Text = $"{CurrentCounterText} {counted.ToString()}";
+            Counter.Text = $"{CurrentCounterText} {counted}";
         }
         #endregion
     }

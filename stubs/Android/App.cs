@@ -327,7 +327,7 @@ namespace Android.OS
 {
     public class Bundle { }
 
-    public enum BuildVersionCodes { Kitkat = 19, Oreo = 26, R = 30 }
+    public enum BuildVersionCodes { Kitkat = 19, Oreo = 26, Q = 29, R = 30 }
 
     public static class Build
     {
