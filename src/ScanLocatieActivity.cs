@@ -31,7 +31,7 @@ namespace WellaTor
         /// </summary>
         InventarisatieAdapter ListAdapter;
         public List<ScanRegel> Onderdelen;
-        TextView LocationTitle, CounterView, Text1, ScanLabel;
+        TextView LocationTitle, CounterView, InstructionText, ScanLabel;
         ImageButton ManualButtonScanner, ManualButton, ScanButton;
         EditText ScanInput;
         LinearLayout ScanLayout, ManualScannerLayout, ManualLayout;
@@ -59,7 +59,7 @@ namespace WellaTor
             //GET SCANTYPE
             LocationTitle = FindViewById<TextView>(Resource.Id.textView2_InvLoc);
             CounterView = FindViewById<TextView>(Resource.Id.textView_Count);
-            Text1 = FindViewById<TextView>(Resource.Id.textView1Scan);
+            InstructionText = FindViewById<TextView>(Resource.Id.textView1Scan);
             ScanInput = FindViewById<EditText>(Resource.Id.tScanInput);
             ScanLayout = FindViewById<LinearLayout>(Resource.Id.ScanLayout);
             ManualScannerLayout = FindViewById<LinearLayout>(Resource.Id.ManualScannerLayout);
@@ -107,10 +107,9 @@ namespace WellaTor
             //LOCATIE WAARIN IS GESCAND
             LocationTitle.Text = Location;
             // SetScanType at the end of OnCreate overwrites this text for every known scan type.
-            Text1.Text = GetString(Resource.String.Scan) + " " + Location + " " + GetString(Resource.String.InvLocStapEen);
+            InstructionText.Text = GetString(Resource.String.Scan) + " " + Location + " " + GetString(Resource.String.InvLocStapEen);
 
             ISharedPreferences prefs = Android.App.Application.Context.GetSharedPreferences(GetString(Resource.String.SharedPrefsKey), FileCreationMode.Private);
-            var editor = prefs.Edit();
             IsScanner = prefs.GetBoolean("isScannerBool", false);
             IsOld = prefs.GetBoolean("useOldBool", false);
 
@@ -136,7 +135,7 @@ namespace WellaTor
                         {
                             if (!IsKorteVariant(result, ScanType))
                             {
-                                bool isMatch = AddScanAsync(result);
+                                bool isMatch = AddScan(result);
                                 PlayFeedback(isMatch);
                                 if (!isMatch)
                                 {
@@ -154,7 +153,7 @@ namespace WellaTor
                                 var dialog = builder.Create();
                                 builder.SetPositiveButton(GetString(Resource.String.BRandy), delegate (object senderAlert, DialogClickEventArgs args)
                                 {
-                                    bool isMatch = AddScanAsync(result);
+                                    bool isMatch = AddScan(result);
                                     PlayFeedback(isMatch);
                                     if (!isMatch)
                                     {
@@ -167,7 +166,7 @@ namespace WellaTor
                                 {
                                     // Passing false treats the code as an item, so it is expanded
                                     // with IdSplit before matching.
-                                    bool isMatch = AddScanAsync(result, false);
+                                    bool isMatch = AddScan(result, false);
                                     PlayFeedback(isMatch);
                                     if (!isMatch)
                                     {
@@ -184,7 +183,7 @@ namespace WellaTor
                         }
                         else
                         {
-                            bool isMatch = AddScanAsync(result, false);
+                            bool isMatch = AddScan(result, false);
                             PlayFeedback(isMatch);
                             if (!isMatch)
                             {
@@ -204,7 +203,7 @@ namespace WellaTor
 
             // For ArtikelenVerhuizen the first press starts the target-location step, or closes
             // the screen if nothing was scanned. In the second step the button is disabled, and
-            // leaving the screen happens from AddScanAsync.
+            // leaving the screen happens from AddScan.
             DoneButton.Click += delegate
             {
                 //GO TO NEXT STEP
@@ -219,7 +218,7 @@ namespace WellaTor
                             DoneButton.Text = GetString(Resource.String.Gereed);
                             DoneButton.Clickable = false;
                             DoneButton.Alpha = .5f;
-                            Text1.Text = GetString(Resource.String.ScanDoelLocatie);
+                            InstructionText.Text = GetString(Resource.String.ScanDoelLocatie);
                             ScanLabel.Text = GetString(Resource.String.ScanLocatieArtikel);
                         }
                         else
@@ -279,7 +278,7 @@ namespace WellaTor
                     {
                         if (!IsKorteVariant(result, ScanType))
                         {
-                            bool isMatch = AddScanAsync(result);
+                            bool isMatch = AddScan(result);
                             PlayFeedback(isMatch);
                             if (!isMatch)
                             {
@@ -297,7 +296,7 @@ namespace WellaTor
                             var dialog = builder.Create();
                             builder.SetPositiveButton(GetString(Resource.String.BRandy), delegate (object senderAlert, DialogClickEventArgs args)
                             {
-                                bool isMatch = AddScanAsync(result);
+                                bool isMatch = AddScan(result);
                                 PlayFeedback(isMatch);
                                 if (!isMatch)
                                 {
@@ -311,7 +310,7 @@ namespace WellaTor
                             });
                             builder.SetNeutralButton(GetString(Resource.String.Overig), delegate (object senderAlert, DialogClickEventArgs args)
                             {
-                                bool isMatch = AddScanAsync(result, false);
+                                bool isMatch = AddScan(result, false);
                                 PlayFeedback(isMatch);
                                 if (!isMatch)
                                 {
@@ -328,7 +327,7 @@ namespace WellaTor
                     }
                     else
                     {
-                        bool isMatch = AddScanAsync(result, false);
+                        bool isMatch = AddScan(result, false);
                         PlayFeedback(isMatch);
                         if (!isMatch)
                         {
@@ -360,26 +359,26 @@ namespace WellaTor
                 case ScanSoorten.VoertuigenInventariseren:
                 case ScanSoorten.VoertuigenPlaatsen:
                     // Vehicle scans share one text for both inventory and placing.
-                    Text1.Text = GetString(Resource.String.Scan) + " " + GetString(Resource.String.VoertuigLower) + " " + GetString(Resource.String.InvLocStapTwee) + " " + Location + " " + GetString(Resource.String.InvLocStapEen);
+                    InstructionText.Text = GetString(Resource.String.Scan) + " " + GetString(Resource.String.VoertuigLower) + " " + GetString(Resource.String.InvLocStapTwee) + " " + Location + " " + GetString(Resource.String.InvLocStapEen);
                     ScanLabel.Text = GetString(Resource.String.ScanLocatieOfVoertuig);
                     break;
                 case ScanSoorten.OnderdelenPlaatsen:
                 case ScanSoorten.BulkPlaatsen:
                 case ScanSoorten.OnderdelenInventariseren:
-                    Text1.Text = GetString(Resource.String.Scan) + " " + GetString(Resource.String.OnderdeelLower) + " " + GetString(Resource.String.InvLocStapTwee) + " " + Location + " " + GetString(Resource.String.InvLocStapEen);
+                    InstructionText.Text = GetString(Resource.String.Scan) + " " + GetString(Resource.String.OnderdeelLower) + " " + GetString(Resource.String.InvLocStapTwee) + " " + Location + " " + GetString(Resource.String.InvLocStapEen);
                     ScanLabel.Text = GetString(Resource.String.ScanLocatieOfOnderdeel);
                     break;
                 case ScanSoorten.ArtikelenPlaatsen:
                 case ScanSoorten.ArtikelenInventariseren:
-                    Text1.Text = GetString(Resource.String.Scan) + " " + GetString(Resource.String.ArtikelLower) + " " + GetString(Resource.String.InvLocStapTwee) + " " + Location + " " + GetString(Resource.String.InvLocStapEen);
+                    InstructionText.Text = GetString(Resource.String.Scan) + " " + GetString(Resource.String.ArtikelLower) + " " + GetString(Resource.String.InvLocStapTwee) + " " + Location + " " + GetString(Resource.String.InvLocStapEen);
                     ScanLabel.Text = GetString(Resource.String.ScanLocatieOfArtikel);
                     break;
                 case ScanSoorten.LocatiesVerhuizen:
-                    Text1.Text = GetString(Resource.String.ScanDoelLocatie);
+                    InstructionText.Text = GetString(Resource.String.ScanDoelLocatie);
                     ScanLabel.Text = GetString(Resource.String.ScanLocatieArtikel);
                     break;
                 case ScanSoorten.ArtikelenVerhuizen:
-                    Text1.Text = GetString(Resource.String.Scan) + " " + GetString(Resource.String.ArtikelLower) + " " + GetString(Resource.String.InvLocStapTwee) + " " + Location + " " + GetString(Resource.String.InvLocStapEen);
+                    InstructionText.Text = GetString(Resource.String.Scan) + " " + GetString(Resource.String.ArtikelLower) + " " + GetString(Resource.String.InvLocStapTwee) + " " + Location + " " + GetString(Resource.String.InvLocStapEen);
                     ScanLabel.Text = GetString(Resource.String.ScanLocatieOfArtikel);
                     break;
             }
@@ -391,8 +390,8 @@ namespace WellaTor
         void PlayFeedback(bool isMatch)
         {
             ISharedPreferences prefs = Android.App.Application.Context.GetSharedPreferences(GetString(Resource.String.SharedPrefsKey), FileCreationMode.Private);
-            Vibrator v = (Vibrator)GetSystemService(Context.VibratorService);
-            Functies.PlayFeedback(isMatch, this, prefs, v);
+            Vibrator vibrator = (Vibrator)GetSystemService(Context.VibratorService);
+            Functies.PlayFeedback(isMatch, this, prefs, vibrator);
         }
         #endregion
 
@@ -414,7 +413,7 @@ namespace WellaTor
         /// when the code does not fit this scan type or step, and the caller then shows an error.
         /// Empty input is always rejected.
         /// </summary>
-        bool AddScanAsync(string code, bool isLocatie = true)
+        bool AddScan(string code, bool isLocatie = true)
         {
             if (string.IsNullOrEmpty(code))
             {
@@ -572,7 +571,7 @@ namespace WellaTor
             {
                 if (!IsKorteVariant(result.Text, ScanType))
                 {
-                    bool isMatch = AddScanAsync(result.Text);
+                    bool isMatch = AddScan(result.Text);
                     if (!isMatch)
                     {
                         //SHOW SCAN ERROR + AGAIN
@@ -586,7 +585,7 @@ namespace WellaTor
                     var dialog = builder.Create();
                     builder.SetPositiveButton(GetString(Resource.String.BRandy), delegate (object senderAlert, DialogClickEventArgs args)
                     {
-                        bool isMatch = AddScanAsync(result.Text);
+                        bool isMatch = AddScan(result.Text);
                         if (!isMatch)
                         {
 
@@ -597,7 +596,7 @@ namespace WellaTor
                     });
                     builder.SetNeutralButton(GetString(Resource.String.Overig), delegate (object senderAlert, DialogClickEventArgs args)
                     {
-                        bool isMatch = AddScanAsync(result.Text, false);
+                        bool isMatch = AddScan(result.Text, false);
                         if (!isMatch)
                         {
                             //SHOW SCAN ERROR + AGAIN
@@ -611,7 +610,7 @@ namespace WellaTor
             }
             else
             {
-                bool isMatch = AddScanAsync(result.Text, false);
+                bool isMatch = AddScan(result.Text, false);
                 if (!isMatch)
                 {
                     //SHOW SCAN ERROR + AGAIN
@@ -640,9 +639,9 @@ namespace WellaTor
             et.SetSelection(et.Text.Length);
             // This keeps the layout from resizing when the keyboard opens for the dialog.
             Window.SetSoftInputMode(SoftInput.AdjustNothing);
-            Button b = dialog.GetButton((int)DialogButtonType.Positive);
-            Button c = dialog.GetButton((int)DialogButtonType.Negative);
-            b.Click += delegate
+            Button okButton = dialog.GetButton((int)DialogButtonType.Positive);
+            Button cancelButton = dialog.GetButton((int)DialogButtonType.Negative);
+            okButton.Click += delegate
             {
                 // Invariant uppercasing makes typed codes match the patterns, whatever the device
                 // language.
@@ -651,7 +650,7 @@ namespace WellaTor
                 {
                     if (!IsKorteVariant(result, ScanType))
                     {
-                        bool isMatch = AddScanAsync(result);
+                        bool isMatch = AddScan(result);
                         if (!isMatch)
                         {
                             //SHOW SCAN ERROR + AGAIN
@@ -668,10 +667,10 @@ namespace WellaTor
                         innerBuilder.SetTitle(GetString(Resource.String.SelecteerPrefix));
                         // The outer dialog is closed only after a successful scan. The choice
                         // dialog always closes.
-                        var d = innerBuilder.Create();
+                        var choiceDialog = innerBuilder.Create();
                         innerBuilder.SetPositiveButton(GetString(Resource.String.BRandy), delegate (object senderAlert, DialogClickEventArgs args)
                         {
-                            bool isMatch = AddScanAsync(result);
+                            bool isMatch = AddScan(result);
                             if (!isMatch)
                             {
                                 //SHOW SCAN ERROR + AGAIN
@@ -681,11 +680,11 @@ namespace WellaTor
                             {
                                 dialog.Dismiss();
                             }
-                            d.Dismiss();
+                            choiceDialog.Dismiss();
                         });
                         innerBuilder.SetNeutralButton(GetString(Resource.String.Overig), delegate (object senderAlert, DialogClickEventArgs args)
                         {
-                            bool isMatch = AddScanAsync(result, false);
+                            bool isMatch = AddScan(result, false);
                             if (!isMatch)
                             {
                                 //SHOW SCAN ERROR + AGAIN
@@ -695,16 +694,16 @@ namespace WellaTor
                             {
                                 dialog.Dismiss();
                             }
-                            d.Dismiss();
+                            choiceDialog.Dismiss();
 
                         });
-                        d = innerBuilder.Create();
-                        d.Show();
+                        choiceDialog = innerBuilder.Create();
+                        choiceDialog.Show();
                     }
                 }
                 else
                 {
-                    bool isMatch = AddScanAsync(result, false);
+                    bool isMatch = AddScan(result, false);
                     if (!isMatch)
                     {
                         //SHOW SCAN ERROR + AGAIN
@@ -718,7 +717,7 @@ namespace WellaTor
 
             };
 
-            c.Click += delegate
+            cancelButton.Click += delegate
             {
                 dialog.Dismiss();
             };
