@@ -13,13 +13,13 @@ namespace WellaTor.Resources.layout
     /// </summary>
     public class CustomImageAdapter : RecyclerView.Adapter
     {
-        public Context c;
+        public Context context;
         public List<Image> images;
         public LayoutInflater inflater;
         public int resource;
         public CustomImageAdapter(Context context, int resource, List<Image> images)
         {
-            c = context;
+            this.context = context;
             this.resource = resource;
             this.images = images;
         }
@@ -28,8 +28,7 @@ namespace WellaTor.Resources.layout
         {
             View itemView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.CustomImageRow, parent, false);
 
-            MyHolder mh = new MyHolder(itemView);
-            return mh;
+            return new MyHolder(itemView);
         }
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)

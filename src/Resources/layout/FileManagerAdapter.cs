@@ -51,8 +51,7 @@ namespace WellaTor.Resources.layout
 
         {
             View view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.FileManagerTitleRow, parent, false);
-            FileManagerViewHolder vh = new FileManagerViewHolder(view, Click);
-            return vh;
+            return new FileManagerViewHolder(view, Click);
         }
 
         /// <summary>

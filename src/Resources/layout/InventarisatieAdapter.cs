@@ -13,7 +13,7 @@ namespace WellaTor.Resources.layout
     /// </summary>
     public class InventarisatieAdapter : ArrayAdapter
     {
-        public Context c;
+        public Context context;
         public List<ScanRegel> items;
         public LayoutInflater inflater;
         public int resource;
@@ -21,7 +21,7 @@ namespace WellaTor.Resources.layout
 
         public InventarisatieAdapter(Context context, int resource, List<ScanRegel> items, bool isLocatieActivity) : base(context, resource, items)
         {
-            c = context;
+            this.context = context;
             this.resource = resource;
             this.items = items;
 
@@ -34,7 +34,7 @@ namespace WellaTor.Resources.layout
             // A recycled row is reused as is; a new row is inflated without a parent.
             if (null == row)
             {
-                row = LayoutInflater.From(c).Inflate(resource, null);
+                row = LayoutInflater.From(context).Inflate(resource, null);
             }
 
             ScanRegel item = items[position];
@@ -98,7 +98,7 @@ namespace WellaTor.Resources.layout
                     amountPicker.Value = item.Amount;
 
                 amountPicker.ValueChanged -= AmountPicker_ValueChanged;
-                amountPicker.ValueChanged += new EventHandler<NumberPicker.ValueChangeEventArgs>(AmountPicker_ValueChanged);
+                amountPicker.ValueChanged += AmountPicker_ValueChanged;
             }
 
             return row;
