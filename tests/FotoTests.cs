@@ -55,9 +55,9 @@ namespace Tests
             Phone.Button("positive");
             Assert.Contains("imageCode: A1234560000000012", Screen);
             Assert.Contains("camera waiting for a photo", Screen);
-            var x = Path.Combine(Path.GetTempPath(), "x.jpg");
-            File.WriteAllBytes(x, Bytes);
-            Phone.Photo(x);
+            var cameraFile = Path.Combine(Path.GetTempPath(), "x.jpg");
+            File.WriteAllBytes(cameraFile, Bytes);
+            Phone.Photo(cameraFile);
             var photo = Assert.Single(FotoFiles);
             Assert.Contains("0: imageView: " + Path.GetFileName(photo), Screen);
             Assert.Equal(Bytes, File.ReadAllBytes(photo));

@@ -7,7 +7,7 @@ using static WellaTor.Functies;
 
 namespace Tests
 {
-    /// <summary>Job 12: saving scans to a scan file (FinalizeScan) and sending it, or the file list when not paired.</summary>
+    /// <summary>Saving scans to a scan file (FinalizeScan) and sending it, or the file list when not paired.</summary>
     public class ScanSyncTests : PhoneTest
     {
         const string CacheLine = "1   L1234567890123456 O1234567890123450 01-12-26 10:00   Oud";
